@@ -201,13 +201,13 @@ namespace RelationshipControl
 
                             List<Hero> companions = new List<Hero>(Hero.MainHero.CompanionsInParty.ToList());
                             opponentsLossRatio = 1f-opponentsLossRatio;
-                            // Companion changes start from the truncated multiplier.
-                            change = (int)multiplier;
                             int honor = 0, valor = 0;
                             for (int i = 0; i < companions.Count; i++)
                             {
                                 if (companions[i].IsAlive)
                                 {
+                                    // Each companion's change starts from the truncated multiplier.
+                                    change = (int)multiplier;
                                     honor = companions[i].GetHeroTraits().Honor;
                                     valor = companions[i].GetHeroTraits().Valor;
                                     int damageMod = 0;
