@@ -40,6 +40,8 @@ namespace Example
 
             CharacterRelationManager.SetHeroRelation(world.Player, world.Borrus, -100);
             Report(world, "An hour passes with Borrus at -100", () => new CompanionGrievanceBehavior().OnHourlyTick());
+            Console.WriteLine("Afterwards: Borrus's relation " + CharacterRelationManager.GetHeroRelation(world.Player, world.Borrus)
+                + ", the player's gold " + world.Player.Gold + ", Borrus " + (world.Player.CompanionsInParty.Contains(world.Borrus) ? "is still" : "is no longer") + " in the party.");
         }
 
         /// <summary>
@@ -56,15 +58,13 @@ namespace Example
         }
 
         /// <summary>
-        /// Runs one step of the campaign and prints the relations and gold that it changed and the
-        /// companions who left the party.
+        /// Runs one step of the campaign and prints the relations and gold that it changed.
         /// </summary>
         private static void Report(World world, string title, Action step)
         {
             Hero[] heroes = world.Heroes.ToArray();
             int[,] relations = Relations(heroes);
             int[] gold = heroes.Select(hero => hero.Gold).ToArray();
-            Hero[] companions = world.Player.CompanionsInParty.ToArray();
 
             Console.WriteLine();
             Console.WriteLine("== " + title);
@@ -83,10 +83,6 @@ namespace Example
                 {
                     Console.WriteLine("   gold of " + heroes[i].Name + ": " + gold[i] + " -> " + heroes[i].Gold);
                 }
-            }
-            foreach (Hero companion in companions.Except(world.Player.CompanionsInParty))
-            {
-                Console.WriteLine("   " + companion.Name + " is no longer in the party");
             }
         }
 
