@@ -318,7 +318,7 @@ namespace TaleWorlds.CampaignSystem
 
         public void Invoke(T argument)
         {
-            foreach (Action<T> listener in listeners.ToList())
+            foreach (Action<T> listener in listeners)
             {
                 listener(argument);
             }
