@@ -7,7 +7,6 @@ using TaleWorlds.CampaignSystem;
 using TaleWorlds.CampaignSystem.SandBox.CampaignBehaviors;
 using TaleWorlds.CampaignSystem.SandBox.Source.TournamentGames;
 using TaleWorlds.Core;
-using TaleWorlds.Library;
 using TaleWorlds.MountAndBlade;
 
 namespace Example
@@ -26,15 +25,9 @@ namespace Example
             module.OnGameLoaded(new Game(), null);
             world.LaunchSession();
 
-            MapEventSide attackers = new MapEventSide(world.PlayerParty.Party, world.AllyParty.Party) { Casualties = 25, PlayerPartyContributionRate = 0.8f };
-            MapEventSide defenders = new MapEventSide(world.EnemyParty.Party) { Casualties = 100 };
-            MapEvent fieldBattle = new MapEvent(MapEvent.BattleTypes.FieldBattle, new Vec2(0, 20), attackers, defenders) { DefeatedSide = BattleSideEnum.Defender };
-            Report(world, "The player and Lord Ulric beat Lord Garret in a field battle", () => CampaignEvents.MapEventEnded.Invoke(fieldBattle));
-
-            attackers = new MapEventSide(world.PlayerParty.Party) { Casualties = 3, PlayerPartyContributionRate = 1f };
-            defenders = new MapEventSide(world.BanditParty.Party) { Casualties = 25 };
-            MapEvent banditBattle = new MapEvent(MapEvent.BattleTypes.FieldBattle, new Vec2(50, 10), attackers, defenders) { DefeatedSide = BattleSideEnum.Defender };
-            Report(world, "The player defeats looters near Millbrook", () => CampaignEvents.MapEventEnded.Invoke(banditBattle));
+            Report(world, "The player and Lord Ulric beat Lord Garret in a field battle",
+                () => CampaignEvents.MapEventEnded.Invoke(world.GarretsDefeat(MapEvent.BattleTypes.FieldBattle, world.AllyParty.Party)));
+            Report(world, "The player defeats looters near Millbrook", () => CampaignEvents.MapEventEnded.Invoke(world.LootersDefeat(25)));
 
             Report(world, "The player wins the tournament at Harbourton", () => new TournamentCampaignBehavior().OnTournamentWon(world.Player.CharacterObject, world.Town));
 

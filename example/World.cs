@@ -69,6 +69,27 @@ namespace Example
             CampaignEvents.OnSessionLaunchedEvent.Invoke(new CampaignGameStarter(Campaign));
         }
 
+        /// <summary>
+        /// The player and the allies beat Lord Garret: 25 to 100 casualties, the player's party
+        /// earning 0.8 of the result.
+        /// </summary>
+        public MapEvent GarretsDefeat(MapEvent.BattleTypes type, params PartyBase[] allies)
+        {
+            MapEventSide attackers = new MapEventSide(new[] { PlayerParty.Party }.Concat(allies).ToArray()) { Casualties = 25, PlayerPartyContributionRate = 0.8f };
+            MapEventSide defenders = new MapEventSide(EnemyParty.Party) { Casualties = 100 };
+            return new MapEvent(type, new Vec2(0, 20), attackers, defenders) { DefeatedSide = BattleSideEnum.Defender };
+        }
+
+        /// <summary>
+        /// The player beats the looters near Millbrook, far from Harbourton.
+        /// </summary>
+        public MapEvent LootersDefeat(int casualties)
+        {
+            MapEventSide attackers = new MapEventSide(PlayerParty.Party) { Casualties = 3, PlayerPartyContributionRate = 1f };
+            MapEventSide defenders = new MapEventSide(BanditParty.Party) { Casualties = casualties };
+            return new MapEvent(MapEvent.BattleTypes.FieldBattle, new Vec2(50, 10), attackers, defenders) { DefeatedSide = BattleSideEnum.Defender };
+        }
+
         private Hero Companion(string name, int level, TraitObject persona, int honor, int valor)
         {
             Hero companion = new Hero(name) { Level = level };

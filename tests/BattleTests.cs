@@ -20,8 +20,7 @@ namespace Tests
         /// </summary>
         private static void WinFieldBattle(World world, params PartyBase[] allies)
         {
-            MapEventSide attackers = new MapEventSide(new[] { world.PlayerParty.Party }.Concat(allies).ToArray()) { Casualties = 25, PlayerPartyContributionRate = 0.8f };
-            EndBattle(MapEvent.BattleTypes.FieldBattle, new Vec2(0, 20), attackers, new MapEventSide(world.EnemyParty.Party) { Casualties = 100 }, BattleSideEnum.Defender);
+            CampaignEvents.MapEventEnded.Invoke(world.GarretsDefeat(MapEvent.BattleTypes.FieldBattle, allies));
         }
 
         /// <summary>
@@ -90,11 +89,9 @@ namespace Tests
         public void BanditDefeatRaisesOneNotableOfEachSettlementInTheRadius()
         {
             World world = NewWorld();
-            MapEventSide bandits = new MapEventSide(world.BanditParty.Party) { Casualties = 25 };
 
-            string output = Play("", () => EndBattle(MapEvent.BattleTypes.FieldBattle, new Vec2(50, 10), new MapEventSide(world.PlayerParty.Party) { Casualties = 3 }, bandits, BattleSideEnum.Defender));
-            bandits.Casualties = 9;
-            EndBattle(MapEvent.BattleTypes.FieldBattle, new Vec2(50, 10), new MapEventSide(world.PlayerParty.Party) { Casualties = 3 }, bandits, BattleSideEnum.Defender);
+            string output = Play("", () => CampaignEvents.MapEventEnded.Invoke(world.LootersDefeat(25)));
+            CampaignEvents.MapEventEnded.Invoke(world.LootersDefeat(9));
 
             Assert.Contains("Your relation has increased with nearby notables.", output);
             Assert.Equal(2, world.Village.Notables.Sum(notable => Relation(world.Player, notable)));
@@ -105,9 +102,8 @@ namespace Tests
         public void RaidChangesNothing()
         {
             World world = NewWorld();
-            MapEventSide attackers = new MapEventSide(world.PlayerParty.Party, world.AllyParty.Party) { Casualties = 25, PlayerPartyContributionRate = 0.8f };
 
-            EndBattle(MapEvent.BattleTypes.Raid, new Vec2(0, 20), attackers, new MapEventSide(world.EnemyParty.Party) { Casualties = 100 }, BattleSideEnum.Defender);
+            CampaignEvents.MapEventEnded.Invoke(world.GarretsDefeat(MapEvent.BattleTypes.Raid, world.AllyParty.Party));
 
             Assert.All(world.Heroes, hero => Assert.Equal(0, Relation(world.Player, hero)));
             Assert.Equal(0, Relation(world.Ally, world.Enemy));
