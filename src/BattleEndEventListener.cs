@@ -134,7 +134,8 @@ namespace RelationshipControl
                             float opponentsLossRatio = 0f;
                             float winnerContribution = 0;
                             Hero otherHero = null;
-                            opponentsLossRatio = opponentsLosses / totalLosses;
+                            // With no casualties on either side the ratio stays 0.
+                            if (totalLosses > 0) opponentsLossRatio = opponentsLosses / totalLosses;
 
 
                             // Scales with how many enemies fell and how lopsided the losses were,
@@ -142,7 +143,7 @@ namespace RelationshipControl
                             // ratio of 0.8, so 100/50*1.6 = 3.2.
                             multiplier = MathF.Clamp(opponentsLosses / 50f * (opponentsLossRatio * 2f), 1f, 5f);
 
-                            if (playerDefeat) winnerContribution = opponentsLosses / totalLosses;
+                            if (playerDefeat) winnerContribution = opponentsLossRatio;
                             else winnerContribution = winner.GetPlayerPartyContributionRate();
 
                             // The cast truncates, so a small contribution gives 0. Example: 0.5 *

@@ -66,6 +66,21 @@ namespace Tests
         }
 
         [Fact]
+        public void BattleWithoutCasualtiesGivesTheUnscaledChanges()
+        {
+            World world = NewWorld();
+            MapEvent surrender = world.GarretsDefeat(MapEvent.BattleTypes.FieldBattle, world.AllyParty.Party);
+            surrender.AttackerSide.Casualties = 0;
+            surrender.DefenderSide.Casualties = 0;
+
+            CampaignEvents.MapEventEnded.Invoke(surrender);
+
+            Assert.Equal(0, Relation(world.Player, world.Ally));
+            Assert.Equal(-1, Relation(world.Player, world.Enemy));
+            Assert.Equal(3, Relation(world.Player, world.Ira));
+        }
+
+        [Fact]
         public void WoundsAndNegativeTraitsCostCompanionsAndTheDeadAreLeftOut()
         {
             World world = NewWorld();
