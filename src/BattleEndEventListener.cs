@@ -215,7 +215,7 @@ namespace RelationshipControl
                                     // Negative traits add to the penalty. Example: honor -2 gives
                                     // 3, and valor -3 adds (int)1.5 = 1, for a damageMod of 4.
                                     if (honor < 0) damageMod = ((-1) * honor) + 1;
-                                    if (valor < 0) damageMod += (int)((-1f) * (((float)valor) / 2f));
+                                    if (valor < 0) damageMod += (int)((-1f) * (valor / 2f));
 
 
 
@@ -265,7 +265,7 @@ namespace RelationshipControl
                                         {
                                             // Casualties are at least 10 here, so change is at
                                             // least 1. Example: 25 casualties give 2.
-                                            change = (int)((float)defeated.Casualties / 10f);
+                                            change = (int)(defeated.Casualties / 10f);
                                             if (change > 0)
                                             {
                                                 foreach (Settlement st in Settlement.All)

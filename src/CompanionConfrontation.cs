@@ -411,12 +411,12 @@ namespace RelationshipControl
                     suggestionGold = Hero.OneToOneConversationHero.Level * 1000;
                     // Negative honour multiplies the price by (1 - honour). Honour -1 doubles it
                     // and honour -2 triples it, so level 10 with honour -2 gives 30000.
-                    if ((int)companionTraits.Honor < 0) { suggestionGold *= (-1 * companionTraits.Honor) + 1; }
+                    if (companionTraits.Honor < 0) { suggestionGold *= (-1 * companionTraits.Honor) + 1; }
                     // Positive generosity divides the price by twice its value, with integer
                     // division. Generosity 1 halves it (30000 to 15000) and generosity 2 quarters
                     // it (30000 to 7500).
-                    if ((int)companionTraits.Generosity > 0) { suggestionGold /= companionTraits.Generosity * 2; }
-                    else if ((int)companionTraits.Generosity < 0) { suggestionGold *= (int)(-1 * companionTraits.Generosity * 1.2f); }
+                    if (companionTraits.Generosity > 0) { suggestionGold /= companionTraits.Generosity * 2; }
+                    else if (companionTraits.Generosity < 0) { suggestionGold *= (int)(-1 * companionTraits.Generosity * 1.2f); }
                     message += " I reckon " + suggestionGold.ToString() + " denars is a fair price.";
                     result = true;
                 }

@@ -103,7 +103,7 @@ namespace RelationshipControl
         static public void Postfix(CharacterObject winner, Town town)
         {
             // Only tournaments won by the player's own hero change relations.
-            if (((BasicCharacterObject)winner).IsHero && winner.HeroObject == Hero.MainHero)
+            if (winner.IsHero && winner.HeroObject == Hero.MainHero)
             {
                 Random random = new Random();
                 int changeAmountLow = 1;
@@ -111,9 +111,9 @@ namespace RelationshipControl
                 // and Valor shifts both bounds up by one, giving 3 to 5 with both.
                 int changeAmountHigh = 4;
 
-                if (((SettlementComponent)town).Owner != null)
+                if (town.Owner != null)
                 {
-                    Hero lord1 = SubModule.FindHero(((SettlementComponent)town).Owner);
+                    Hero lord1 = SubModule.FindHero(town.Owner);
                     if (lord1 != null)
                     {
                         if (lord1.GetHeroTraits().Honor > 0)
@@ -141,21 +141,21 @@ namespace RelationshipControl
                         SubModule.ChangeRelation(Hero.MainHero, lord1, random.Next(changeAmountLow, changeAmountHigh));
                     }
                 }
-                if (((SettlementComponent)town).Settlement != null)
+                if (town.Settlement != null)
                 {
-                    if (((SettlementComponent)town).Settlement.Notables.Any())
+                    if (town.Settlement.Notables.Any())
                     {
                         // Three random picks may hit the same notable more than once; each pick
                         // adds 1 or 2.
                         for (int i = 0; i < 3; i++)
                         {
-                            ChangeRelationAction.ApplyPlayerRelation(((SettlementComponent)town).Settlement.Notables.GetRandomElement<Hero>(), random.Next(1, 3), true, false);
+                            ChangeRelationAction.ApplyPlayerRelation(town.Settlement.Notables.GetRandomElement(), random.Next(1, 3), true, false);
                         }
                     }
                 }
-                for (int i = 0; i < Hero.MainHero.CompanionsInParty.Count<Hero>(); i++)
+                for (int i = 0; i < Hero.MainHero.CompanionsInParty.Count(); i++)
                 {
-                    Hero companion1 = Hero.MainHero.CompanionsInParty.ElementAt<Hero>(i);
+                    Hero companion1 = Hero.MainHero.CompanionsInParty.ElementAt(i);
                     changeAmountLow = 1;
                     // Next's upper bound is exclusive, so a companion with neither trait always
                     // gains 1, and with both traits always gains 3.
