@@ -25,18 +25,18 @@ namespace RelationshipControl
         /// <summary>
         /// Runs once per finished map event. All work is wrapped so a failure is only logged.
         /// </summary>
-        public void PostBattleRelationships(MapEvent eve)
+        public void PostBattleRelationships(MapEvent mapEvent)
         {
             try
             {
                 // Only field battles and siege fights with a decided winner and both sides present
                 // are handled. Every other map event is ignored.
-                if ((eve.IsFieldBattle || eve.IsSiegeAssault || eve.IsSiegeOutside) && eve.Winner != null && eve.AttackerSide != null && eve.DefenderSide != null)
+                if ((mapEvent.IsFieldBattle || mapEvent.IsSiegeAssault || mapEvent.IsSiegeOutside) && mapEvent.Winner != null && mapEvent.AttackerSide != null && mapEvent.DefenderSide != null)
                 {
-                    MapEventSide winner = eve.Winner;
+                    MapEventSide winner = mapEvent.Winner;
                     MapEventSide loser;
-                    if (eve.DefeatedSide == BattleSideEnum.Attacker) loser = eve.AttackerSide;
-                    else loser = eve.DefenderSide;
+                    if (mapEvent.DefeatedSide == BattleSideEnum.Attacker) loser = mapEvent.AttackerSide;
+                    else loser = mapEvent.DefenderSide;
 
                     // Copies are taken, so the loops are not affected by later changes to the
                     // event's party collections.
@@ -98,25 +98,25 @@ namespace RelationshipControl
                         if (Hero.MainHero != null && Hero.MainHero.IsAlive)
                         {
                             MapEventSide defeated;
-                            if (eve.DefeatedSide != BattleSideEnum.Attacker) defeated = eve.DefenderSide;
-                            else defeated = eve.AttackerSide;
+                            if (mapEvent.DefeatedSide != BattleSideEnum.Attacker) defeated = mapEvent.DefenderSide;
+                            else defeated = mapEvent.AttackerSide;
 
                             bool victory = false, playerDefeat = false;
                             // From here on, "winner" means the player's side and "loser" the
                             // opposing side, whichever one actually won. Both lists are rebuilt
                             // below to match.
-                            if (eve.PlayerSide == BattleSideEnum.Attacker)
+                            if (mapEvent.PlayerSide == BattleSideEnum.Attacker)
                             {
-                                winner = eve.AttackerSide;
-                                loser = eve.DefenderSide;
-                                if (eve.DefeatedSide == BattleSideEnum.Attacker) playerDefeat = true;
+                                winner = mapEvent.AttackerSide;
+                                loser = mapEvent.DefenderSide;
+                                if (mapEvent.DefeatedSide == BattleSideEnum.Attacker) playerDefeat = true;
                             }
                             else
                             {
-                                winner = eve.DefenderSide;
-                                loser = eve.AttackerSide;
+                                winner = mapEvent.DefenderSide;
+                                loser = mapEvent.AttackerSide;
                                 victory = true;
-                                if (eve.DefeatedSide == BattleSideEnum.Defender) playerDefeat = true;
+                                if (mapEvent.DefeatedSide == BattleSideEnum.Defender) playerDefeat = true;
                             }
 
 
@@ -257,9 +257,9 @@ namespace RelationshipControl
                             {
                                 // GetLeaderParty needs a real side. None and NumSides are not
                                 // sides.
-                                if(eve.DefeatedSide != BattleSideEnum.None && eve.DefeatedSide != BattleSideEnum.NumSides)
+                                if(mapEvent.DefeatedSide != BattleSideEnum.None && mapEvent.DefeatedSide != BattleSideEnum.NumSides)
                                 {
-                                    if (eve.GetLeaderParty(eve.DefeatedSide).MapFaction.IsBanditFaction)
+                                    if (mapEvent.GetLeaderParty(mapEvent.DefeatedSide).MapFaction.IsBanditFaction)
                                     {
                                         if (defeated.Casualties >= 10)
                                         {
@@ -272,7 +272,7 @@ namespace RelationshipControl
                                                 {
                                                     // A squared-distance limit of 1000 is a radius of
                                                     // about 31.6 map units around the battle.
-                                                    if ((st.IsVillage || st.IsTown) && (st.Position2D.DistanceSquared(eve.Position) <= 1000))
+                                                    if ((st.IsVillage || st.IsTown) && (st.Position2D.DistanceSquared(mapEvent.Position) <= 1000))
                                                     {
                                                         // Only one random notable per settlement is
                                                         // affected. Settlements without notables are

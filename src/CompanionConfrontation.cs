@@ -187,11 +187,11 @@ namespace RelationshipControl
         /// </summary>
         private static bool StartConfrontation()
         {
-            string message1 = "We need to talk.";
-            string message2 = "I can no longer follow you.";
-            string message3 = "Farewell then.";
-            string message4 = "Shame.";
-            string message5 = "I am your humble servant.";
+            string titleMessage = "We need to talk.";
+            string complaintMessage = "I can no longer follow you.";
+            string endingMessage = "Farewell then.";
+            string pityMessage = "Shame.";
+            string obedientMessage = "I am your humble servant.";
             // This is set before the null check because the suggestion callbacks also build lines
             // with heroTitle.
             heroTitle = Hero.MainHero.IsFemale ? "lady" : "lord";
@@ -214,25 +214,25 @@ namespace RelationshipControl
                     switch (random.Next(1, 4))
                     {
                         case 1:
-                            message1 = "My " + heroTitle + ", there is something we must urgently discuss.";
-                            message2 = "I fear i can no longer follow you into battle.";
-                            message3 = "Farewell my " + heroTitle + ".";
-                            message4 = "A true shame that is.";
-                            message5 = "I shall continue to be of service then.";
+                            titleMessage = "My " + heroTitle + ", there is something we must urgently discuss.";
+                            complaintMessage = "I fear i can no longer follow you into battle.";
+                            endingMessage = "Farewell my " + heroTitle + ".";
+                            pityMessage = "A true shame that is.";
+                            obedientMessage = "I shall continue to be of service then.";
                             break;
                         case 2:
-                            message1 = (Hero.MainHero.IsFemale ? "Lady" : "Sir") + ", there i must discuss with you.";
-                            message2 = "I cannot continue serving with you my " + heroTitle + ".";
-                            message3 = "Godspeed.";
-                            message4 = "Pity.";
-                            message5 = "I will continue to serve you then my " + heroTitle + ".";
+                            titleMessage = (Hero.MainHero.IsFemale ? "Lady" : "Sir") + ", there i must discuss with you.";
+                            complaintMessage = "I cannot continue serving with you my " + heroTitle + ".";
+                            endingMessage = "Godspeed.";
+                            pityMessage = "Pity.";
+                            obedientMessage = "I will continue to serve you then my " + heroTitle + ".";
                             break;
                         case 3:
-                            message1 = "Commander, there is something we must address.";
-                            message2 = "I cannot fight under your banner any longer.";
-                            message3 = "Good travels to you.";
-                            message4 = "Very well then.";
-                            message5 = "Then i am with you.";
+                            titleMessage = "Commander, there is something we must address.";
+                            complaintMessage = "I cannot fight under your banner any longer.";
+                            endingMessage = "Good travels to you.";
+                            pityMessage = "Very well then.";
+                            obedientMessage = "Then i am with you.";
                             break;
                     }
                 }
@@ -241,24 +241,24 @@ namespace RelationshipControl
                     switch (random.Next(1, 4))
                     {
                         case 1:
-                            message1 = "May i have your attention for a moment.";
-                            message2 = "All men must die, it is true. But i've decided i do not wish to die for you.";
-                            message3 = "Perhaps we'll meet again, though preferrably not.";
-                            message4 = "How pitiful.";
-                            message5 = "Right then, off we go to find more battles.";
+                            titleMessage = "May i have your attention for a moment.";
+                            complaintMessage = "All men must die, it is true. But i've decided i do not wish to die for you.";
+                            endingMessage = "Perhaps we'll meet again, though preferrably not.";
+                            pityMessage = "How pitiful.";
+                            obedientMessage = "Right then, off we go to find more battles.";
                             break;
                         case 2:
-                            message1 = "Greetings, would you be so kind as to give this humble serf your attention for a moment?";
-                            message2 = "Ever heard the saying a little birdie told me? Well the vultures over me told me i need a new occupation.";
-                            message3 = "Fair weather to you! Oh wait we're on land, nevermind.";
-                            message4 = "Well, that was a waste of my time.";
-                            message5 = "So, who shall we battle next?";
+                            titleMessage = "Greetings, would you be so kind as to give this humble serf your attention for a moment?";
+                            complaintMessage = "Ever heard the saying a little birdie told me? Well the vultures over me told me i need a new occupation.";
+                            endingMessage = "Fair weather to you! Oh wait we're on land, nevermind.";
+                            pityMessage = "Well, that was a waste of my time.";
+                            obedientMessage = "So, who shall we battle next?";
                             break;
                         case 3:
-                            message1 = "There is something i believe you and i need to discuss.";
-                            message2 = "I hope your other companions fair better with you my " + heroTitle + ".";
-                            message4 = "Words were spoken and words were wasted.";
-                            message5 = "It seems we are destined to remain with one another.";
+                            titleMessage = "There is something i believe you and i need to discuss.";
+                            complaintMessage = "I hope your other companions fair better with you my " + heroTitle + ".";
+                            pityMessage = "Words were spoken and words were wasted.";
+                            obedientMessage = "It seems we are destined to remain with one another.";
                             break;
                     }
                 }
@@ -267,25 +267,25 @@ namespace RelationshipControl
                     switch (random.Next(1, 4))
                     {
                         case 1:
-                            message1 = (Hero.MainHero.IsFemale ? "My lady" : "My lord") + ", i humbly request your attention for a moment.";
-                            message2 = "While it has been a priviledge to serve with you, i must declare that the time has come for us to part way.";
-                            message3 = "Then i shall take my leave, good day my " + heroTitle + ".";
-                            message4 = "Then there is nothing further to discuss.";
-                            message5 = "A wise choice my " + heroTitle + ".";
+                            titleMessage = (Hero.MainHero.IsFemale ? "My lady" : "My lord") + ", i humbly request your attention for a moment.";
+                            complaintMessage = "While it has been a priviledge to serve with you, i must declare that the time has come for us to part way.";
+                            endingMessage = "Then i shall take my leave, good day my " + heroTitle + ".";
+                            pityMessage = "Then there is nothing further to discuss.";
+                            obedientMessage = "A wise choice my " + heroTitle + ".";
                             break;
                         case 2:
-                            message1 = (Hero.MainHero.IsFemale ? "My lady" : "My lord") + ", there is a matter i wish to address with you.";
-                            message2 = "It has been a privilege serving you, but the time has come for me to seek my own stars.";
-                            message3 = "May the soil be ever gentle on your travels.";
-                            message4 = "Well, that will be it then.";
-                            message5 = "Then i shall continue to stand at your side.";
+                            titleMessage = (Hero.MainHero.IsFemale ? "My lady" : "My lord") + ", there is a matter i wish to address with you.";
+                            complaintMessage = "It has been a privilege serving you, but the time has come for me to seek my own stars.";
+                            endingMessage = "May the soil be ever gentle on your travels.";
+                            pityMessage = "Well, that will be it then.";
+                            obedientMessage = "Then i shall continue to stand at your side.";
                             break;
                         case 3:
-                            message1 = (Hero.MainHero.IsFemale ? "Lady" : "Sir") + ", i fear i must draw your attention to a pressing matter.";
-                            message2 = "It has been an honor to fight for you, but i no longer wish to be part of your ambitions.";
-                            message3 = "Until we meet again my " + heroTitle + ".";
-                            message4 = "Alright, a pleasent day to you then.";
-                            message5 = "Our jounrey continues together then. I am glad.";
+                            titleMessage = (Hero.MainHero.IsFemale ? "Lady" : "Sir") + ", i fear i must draw your attention to a pressing matter.";
+                            complaintMessage = "It has been an honor to fight for you, but i no longer wish to be part of your ambitions.";
+                            endingMessage = "Until we meet again my " + heroTitle + ".";
+                            pityMessage = "Alright, a pleasent day to you then.";
+                            obedientMessage = "Our jounrey continues together then. I am glad.";
                             break;
                     }
                 }
@@ -294,25 +294,25 @@ namespace RelationshipControl
                     switch (random.Next(1, 4))
                     {
                         case 1:
-                            message1 = (Hero.MainHero.IsFemale ? "My lady" : "My lord") + ", there is a matter i wish to discuss if you have a moment.";
-                            message2 = "I thank you for allowing me to be part of your forces my " + (Hero.MainHero.IsFemale ? "lady" : "lord") + ", but i fear i must find my own path now.";
-                            message3 = "My " + (Hero.MainHero.IsFemale ? "lady" : "lord") + ".";
-                            message4 = "Right...";
-                            message5 = "By your orders then my " + heroTitle + ".";
+                            titleMessage = (Hero.MainHero.IsFemale ? "My lady" : "My lord") + ", there is a matter i wish to discuss if you have a moment.";
+                            complaintMessage = "I thank you for allowing me to be part of your forces my " + (Hero.MainHero.IsFemale ? "lady" : "lord") + ", but i fear i must find my own path now.";
+                            endingMessage = "My " + (Hero.MainHero.IsFemale ? "lady" : "lord") + ".";
+                            pityMessage = "Right...";
+                            obedientMessage = "By your orders then my " + heroTitle + ".";
                             break;
                         case 2:
-                            message1 = "May i have a word my " + heroTitle + "?";
-                            message2 = "Forgive me my " + heroTitle + ", but i can no longer serve you.";
-                            message3 = "It's been a privilege, farewell.";
-                            message4 = "Well, that's that then.";
-                            message5 = "Then i will await your next commands.";
+                            titleMessage = "May i have a word my " + heroTitle + "?";
+                            complaintMessage = "Forgive me my " + heroTitle + ", but i can no longer serve you.";
+                            endingMessage = "It's been a privilege, farewell.";
+                            pityMessage = "Well, that's that then.";
+                            obedientMessage = "Then i will await your next commands.";
                             break;
                         case 3:
-                            message1 = "Sirrah, i must speak to you!";
-                            message2 = (Hero.MainHero.IsFemale ? "Madame" : "Sir") + ", i wish to be released of you service.";
-                            message3 = "Fair travels to you my " + heroTitle + ".";
-                            message4 = "In that case, i am off!";
-                            message5 = "My service continues then.";
+                            titleMessage = "Sirrah, i must speak to you!";
+                            complaintMessage = (Hero.MainHero.IsFemale ? "Madame" : "Sir") + ", i wish to be released of you service.";
+                            endingMessage = "Fair travels to you my " + heroTitle + ".";
+                            pityMessage = "In that case, i am off!";
+                            obedientMessage = "My service continues then.";
                             break;
                     }
                 }
@@ -320,11 +320,11 @@ namespace RelationshipControl
 
             // The text variables are written even when no conversation hero is set; in that case
             // the plain default messages are used.
-            MBTextManager.SetTextVariable("HLC_TITLE", "{=wScKLt7F}" + message1);
-            MBTextManager.SetTextVariable("HLC_COMPLAINT", "{=wScKLt7F}" + message2);
-            MBTextManager.SetTextVariable("HLC_ENDING", "{=wScKLt7F}" + message3);
-            MBTextManager.SetTextVariable("HLC_PITY", "{=wScKLt7F}" + message4);
-            MBTextManager.SetTextVariable("HLC_OBEDIENT", "{=wScKLt7F}" + message5);
+            MBTextManager.SetTextVariable("HLC_TITLE", "{=wScKLt7F}" + titleMessage);
+            MBTextManager.SetTextVariable("HLC_COMPLAINT", "{=wScKLt7F}" + complaintMessage);
+            MBTextManager.SetTextVariable("HLC_ENDING", "{=wScKLt7F}" + endingMessage);
+            MBTextManager.SetTextVariable("HLC_PITY", "{=wScKLt7F}" + pityMessage);
+            MBTextManager.SetTextVariable("HLC_OBEDIENT", "{=wScKLt7F}" + obedientMessage);
             return complaintOngoing;
         }
 

@@ -30,10 +30,10 @@ namespace RelationshipControl
             CampaignEvents.OnSessionLaunchedEvent.AddNonSerializedListener(this, CompanionConfrontation.AddressPlayer);
         }
 
-        public static void ChangeRelation(Hero lord1, Hero lord2, int change)
+        public static void ChangeRelation(Hero hero1, Hero hero2, int change)
         {
             // The sum is clamped to the -100..100 range, e.g. 98 + 4 stores 100.
-            int relation = CharacterRelationManager.GetHeroRelation(lord1, lord2) + change;
+            int relation = CharacterRelationManager.GetHeroRelation(hero1, hero2) + change;
             if (relation > 100)
             {
                 relation = 100;
@@ -42,7 +42,7 @@ namespace RelationshipControl
             {
                 relation = -100;
             }
-            CharacterRelationManager.SetHeroRelation(lord1, lord2, relation);
+            CharacterRelationManager.SetHeroRelation(hero1, hero2, relation);
         }
 
         /// <summary>
@@ -113,32 +113,32 @@ namespace RelationshipControl
 
                 if (town.Owner != null)
                 {
-                    Hero lord1 = SubModule.FindHero(town.Owner);
-                    if (lord1 != null)
+                    Hero townOwner = SubModule.FindHero(town.Owner);
+                    if (townOwner != null)
                     {
-                        if (lord1.GetHeroTraits().Honor > 0)
+                        if (townOwner.GetHeroTraits().Honor > 0)
                         {
                             changeAmountLow += 1;
                             changeAmountHigh += 1;
                         }
-                        if (lord1.GetHeroTraits().Valor > 0)
+                        if (townOwner.GetHeroTraits().Valor > 0)
                         {
                             changeAmountLow += 1;
                             changeAmountHigh += 1;
                         }
-                        if (lord1.GetHeroTraits().Generosity > 0)
+                        if (townOwner.GetHeroTraits().Generosity > 0)
                         {
                             int amount = random.Next(100, 1000);
                             // The gift is 100 to 999 and is only sent if the lord keeps more than
                             // three times it, e.g. a 500 gift needs over 1500 gold.
-                            if (lord1.Gold > amount*3)
+                            if (townOwner.Gold > amount*3)
                             {
-                                GiveGoldAction.ApplyBetweenCharacters(lord1, Hero.MainHero, amount, false);
-                                SubModule.FriendlyNotice(lord1.Name + " has sent you a pouch of gold to congratulate you on your triumph.");
+                                GiveGoldAction.ApplyBetweenCharacters(townOwner, Hero.MainHero, amount, false);
+                                SubModule.FriendlyNotice(townOwner.Name + " has sent you a pouch of gold to congratulate you on your triumph.");
                             }
 
                         }
-                        SubModule.ChangeRelation(Hero.MainHero, lord1, random.Next(changeAmountLow, changeAmountHigh));
+                        SubModule.ChangeRelation(Hero.MainHero, townOwner, random.Next(changeAmountLow, changeAmountHigh));
                     }
                 }
                 if (town.Settlement != null)
@@ -155,22 +155,22 @@ namespace RelationshipControl
                 }
                 for (int i = 0; i < Hero.MainHero.CompanionsInParty.Count(); i++)
                 {
-                    Hero companion1 = Hero.MainHero.CompanionsInParty.ElementAt(i);
+                    Hero companion = Hero.MainHero.CompanionsInParty.ElementAt(i);
                     changeAmountLow = 1;
                     // Next's upper bound is exclusive, so a companion with neither trait always
                     // gains 1, and with both traits always gains 3.
                     changeAmountHigh = 2;
-                    if (companion1.GetHeroTraits().Honor > 0)
+                    if (companion.GetHeroTraits().Honor > 0)
                     {
                         changeAmountLow += 1;
                         changeAmountHigh += 1;
                     }
-                    if (companion1.GetHeroTraits().Valor > 0)
+                    if (companion.GetHeroTraits().Valor > 0)
                     {
                         changeAmountLow += 1;
                         changeAmountHigh += 1;
                     }
-                    SubModule.ChangeRelation(Hero.MainHero, companion1, random.Next(changeAmountLow, changeAmountHigh));
+                    SubModule.ChangeRelation(Hero.MainHero, companion, random.Next(changeAmountLow, changeAmountHigh));
                 }
             }
         }
