@@ -295,8 +295,8 @@ namespace RelationshipControl
                     {
                         case 1:
                             titleMessage = (Hero.MainHero.IsFemale ? "My lady" : "My lord") + ", there is a matter i wish to discuss if you have a moment.";
-                            complaintMessage = "I thank you for allowing me to be part of your forces my " + (Hero.MainHero.IsFemale ? "lady" : "lord") + ", but i fear i must find my own path now.";
-                            endingMessage = "My " + (Hero.MainHero.IsFemale ? "lady" : "lord") + ".";
+                            complaintMessage = "I thank you for allowing me to be part of your forces my " + heroTitle + ", but i fear i must find my own path now.";
+                            endingMessage = "My " + heroTitle + ".";
                             pityMessage = "Right...";
                             obedientMessage = "By your orders then my " + heroTitle + ".";
                             break;

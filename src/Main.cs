@@ -81,16 +81,12 @@ namespace RelationshipControl
 
         public static void FriendlyNotice(string message)
         {
-            Color color = Color.FromUint(0xFF42D472);
-
-            InformationMessage info = new InformationMessage(message, color);
-            InformationManager.DisplayMessage(info);
+            InformationManager.DisplayMessage(new InformationMessage(message, Color.FromUint(0xFF42D472)));
         }
 
         public static void LogMessage(string message)
         {
-            InformationMessage info = new InformationMessage(message);
-            InformationManager.DisplayMessage(info);
+            InformationManager.DisplayMessage(new InformationMessage(message));
         }
     }
 
